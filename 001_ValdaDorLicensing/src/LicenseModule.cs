@@ -1,0 +1,5 @@
+namespace ValdaDor.Licensing;
+
+public class LicenseModule
+{
+}

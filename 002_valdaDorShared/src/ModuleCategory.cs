@@ -1,0 +1,17 @@
+using System;
+
+namespace valdaDor.Shared
+{
+    // 0. Enum para identificar programáticamente la pestaña de la cinta
+    public enum ModuleCategory
+    {
+        /// <summary>
+        /// FreeTools is 0, so an unset category defaults to it.
+        /// </summary>
+        FreeTools,
+        Arquitectura,
+        MEP,
+        Estructuras,
+        Productividad
+    }
+}
