@@ -16,7 +16,7 @@ namespace valdaDor.Shared
     public static class LicenseManager
     {
         // ⚙️ Reemplaza estos valores con los de tu proyecto en Supabase
-        private static readonly string supabaseUrl = "https://licenses.example";
+        private static readonly string supabaseUrl = Environment.GetEnvironmentVariable("VALDADOR_SUPABASE_URL") ?? "https://licenses.example";
         private static readonly string supabaseKey = "YOUR_SUPABASE_ANON_KEY"; // Pega tu anon key aquí
 
         // Estado local del usuario en esta sesión de Revit

@@ -14,6 +14,15 @@ public static class RevitHost
 {
     public static void Main(string[] args)
     {
+        // Con e-mail y contraseña: primero el inicio de sesión en el servidor de licencias
+        if (args.Length >= 2)
+        {
+            var (success, loginMessage) = valdaDor.Shared.LicenseManager.LoginAsync(args[0], args[1]).Result;
+            Console.WriteLine($"LoginAsync: {success} {loginMessage}");
+            foreach (string module in Enum.GetNames(typeof(valdaDor.Shared.ModuleCategory)))
+                Console.WriteLine($"IsPremiumActive({module}): {valdaDor.Shared.LicenseManager.IsPremiumActive(module)}");
+        }
+
         string dir = AppDomain.CurrentDomain.BaseDirectory;
         var application = new UIControlledApplication();
         var commands = new List<(string Assembly, string ClassName)>();
