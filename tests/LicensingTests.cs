@@ -30,17 +30,17 @@ public class LicensingTests
     [Fact]
     public void KeyValidatesToItsDateOnlyForItsMachineCode()
     {
-        var date = new DateTime(2029, 5, 17);
+        var date = new DateTime(2031, 5, 17);
         string key = LicenseCrypto.GenerateKey(OtherMachine, date);
 
-        Assert.Matches("^290517-[0-9A-F]{8}$", key);
+        Assert.Matches("^310517-[0-9A-F]{8}$", key);
         Assert.Equal(date, LicenseCrypto.ValidateKey(OtherMachine, key));
         Assert.Equal(date, LicenseCrypto.ValidateKey(OtherMachine, key.ToLower()));
         Assert.Equal(DateTime.MaxValue, LicenseCrypto.ValidateKey(OtherMachine, LicenseCrypto.GenerateKey(OtherMachine, null)));
 
         Assert.Null(LicenseCrypto.ValidateKey("ZZZZ-ZZZY", key));
         Assert.Null(LicenseCrypto.ValidateKey(OtherMachine, key.Substring(0, 14) + (key[14] == '0' ? '1' : '0')));
-        Assert.Null(LicenseCrypto.ValidateKey(OtherMachine, "290517" + key.Substring(7)));
+        Assert.Null(LicenseCrypto.ValidateKey(OtherMachine, "310517" + key.Substring(7)));
         Assert.Null(LicenseCrypto.ValidateKey(OtherMachine, ""));
     }
 
@@ -55,8 +55,8 @@ public class LicensingTests
     [Fact]
     public void SavedKeyLoadsBackTrimmed()
     {
-        LicenseManager.SaveLicenseKey("  290517-ABCDEF12\r\n");
-        Assert.Equal("290517-ABCDEF12", LicenseManager.LoadLicenseKey());
+        LicenseManager.SaveLicenseKey("  310517-ABCDEF12\r\n");
+        Assert.Equal("310517-ABCDEF12", LicenseManager.LoadLicenseKey());
     }
 
     [Fact]

@@ -52,7 +52,7 @@ public static class LicenseCrypto
             return DateTime.MaxValue; // Licencja bezterminowa
         }
 
-        if (DateTime.TryParseExact(dateCode, "yyMMdd", null, System.Globalization.DateTimeStyles.None, out DateTime expirationDate))
+        if (DateTime.TryParseExact("20" + dateCode, "yyyyMMdd", null, System.Globalization.DateTimeStyles.None, out DateTime expirationDate))
         {
             return expirationDate;
         }
