@@ -12,8 +12,7 @@ namespace Autodesk.Revit.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class TransactionAttribute : Attribute
     {
-        public TransactionAttribute(TransactionMode mode) { Mode = mode; }
-        public TransactionMode Mode { get; }
+        public TransactionAttribute(TransactionMode mode) { }
     }
 }
 
@@ -32,7 +31,7 @@ namespace Autodesk.Revit.DB
 {
     public enum BuiltInCategory { OST_Doors = -4, OST_Windows, OST_GenericModel, OST_Furniture }
     public enum BuiltInParameter { WALL_USER_HEIGHT_PARAM, CURVE_ELEM_LENGTH, FLOOR_HEIGHTABOVELEVEL_PARAM, FLOOR_ATTR_THICKNESS_PARAM }
-    public enum WallKind { Basic, Curtain, Stacked }
+    public enum WallKind { Basic, Curtain }
     public enum MaterialFunctionAssignment { Structure, Finish1 }
     public enum ViewDetailLevel { Coarse, Fine }
     public enum FailureSeverity { Warning, Error }
@@ -83,22 +82,21 @@ namespace Autodesk.Revit.DB
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
+    /// <summary>Changes apply at once; failures and rolling back are not modelled.</summary>
     public class Transaction : IDisposable
     {
-        private FailureHandlingOptions options = new FailureHandlingOptions();
         public Transaction(Document document, string name) { }
 
         public void Start() { }
         public void Commit() { }
-        public FailureHandlingOptions GetFailureHandlingOptions() => options;
-        public void SetFailureHandlingOptions(FailureHandlingOptions failureOptions) { options = failureOptions; }
+        public FailureHandlingOptions GetFailureHandlingOptions() => new FailureHandlingOptions();
+        public void SetFailureHandlingOptions(FailureHandlingOptions failureOptions) { }
         public void Dispose() { }
     }
 
     public class FailureHandlingOptions
     {
-        public IFailuresPreprocessor Preprocessor { get; private set; }
-        public void SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { Preprocessor = preprocessor; }
+        public void SetFailuresPreprocessor(IFailuresPreprocessor preprocessor) { }
     }
 
     public interface IFailuresPreprocessor
@@ -234,9 +232,9 @@ namespace Autodesk.Revit.DB
 
     public class Level : Element
     {
-        private Level(Document document, double elevation) : base(document, "Nivel") { Elevation = elevation; }
-        public static Level Create(Document document, double elevation) => new Level(document, elevation);
-        public double Elevation { get; }
+        private Level(Document document) : base(document, "Nivel") { }
+        /// <summary>The elevation is not modelled.</summary>
+        public static Level Create(Document document, double elevation) => new Level(document);
     }
 
     public class Location { }

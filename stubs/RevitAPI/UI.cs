@@ -93,9 +93,8 @@ namespace Autodesk.Revit.UI
     {
         public PushButtonData(string name, string text, string assemblyName, string className)
         {
-            Name = name; Text = text; AssemblyName = assemblyName; ClassName = className;
+            Text = text; AssemblyName = assemblyName; ClassName = className;
         }
-        public string Name { get; }
         public string Text { get; }
         public string AssemblyName { get; }
         public string ClassName { get; }
@@ -103,11 +102,11 @@ namespace Autodesk.Revit.UI
 
     public class PushButton
     {
-        internal PushButton(PushButtonData data) { Data = data; }
-        internal PushButtonData Data { get; }
-        public string ItemText => Data.Text;
-        public string AssemblyName => Data.AssemblyName;
-        public string ClassName => Data.ClassName;
+        private readonly PushButtonData data;
+        internal PushButton(PushButtonData data) { this.data = data; }
+        public string ItemText => data.Text;
+        public string AssemblyName => data.AssemblyName;
+        public string ClassName => data.ClassName;
         public string ToolTip { get; set; }
     }
 }
