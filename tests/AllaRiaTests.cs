@@ -78,6 +78,19 @@ public class AllaRiaTests
     }
 
     [Fact]
+    public void InsertsOfAHostWallInALinkedModelAreReadFromThatModel()
+    {
+        Document linked = RevitHost.OpenModel().Document;
+        Wall host = new FilteredElementCollector(linked).OfClass(typeof(Wall)).Cast<Wall>().First();
+        Wall finish = new FilteredElementCollector(doc).OfClass(typeof(Wall)).Cast<Wall>().First();
+        _ = new FamilyInstance(linked, BuiltInCategory.OST_Doors, host, new GeometryElement(new Solid(Rectangle(2, 5, 0, 7))));
+
+        HoleCutter.ForceCutHoles(doc, host, finish, new XYZ(0, 0, 0), new XYZ(1, 0, 0), Transform.Identity);
+
+        Assert.Single(finish.FindInserts(true, false, false, false));
+    }
+
+    [Fact]
     public void WarningSwallowerDeletesWarningsAndKeepsErrors()
     {
         var error = new FailureMessageAccessor(FailureSeverity.Error);

@@ -17,7 +17,7 @@ namespace AllaRia
 
             foreach (ElementId insertId in inserts)
             {
-                Element insertElem = doc.GetElement(insertId);
+                Element insertElem = hostWall.Document.GetElement(insertId);
                 if (insertElem is FamilyInstance fi && 
                     (insertElem.Category?.Id.Value == (int)BuiltInCategory.OST_Doors || 
                      insertElem.Category?.Id.Value == (int)BuiltInCategory.OST_Windows || 
