@@ -38,11 +38,11 @@ namespace AllaRia
 
                     if (hasPoints)
                     {
-                        double minWallLen = maxX - minX;
-                        double minHeight = maxZ - minZ;
+                        double openingWidth = maxX - minX;
+                        double openingHeight = maxZ - minZ;
                         // Extents of 0.1 ft or less in either direction are treated as degenerate
                         // and get no opening.
-                        if (minWallLen > 0.1 && minHeight > 0.1)
+                        if (openingWidth > 0.1 && openingHeight > 0.1)
                         {
                             // The opening is the bounding rectangle of all projected vertices, so
                             // a non-rectangular insert yields its enclosing rectangle.
@@ -87,11 +87,11 @@ namespace AllaRia
                             // faceOrigin and wallDir must be in the coordinates of the finish
                             // wall, not of the linked host.
                             XYZ vGlobal = linkTransform.OfPoint(v);
-                            XYZ vea = vGlobal - faceOrigin;
+                            XYZ fromFaceOrigin = vGlobal - faceOrigin;
                             // xx is distance along the wall from faceOrigin and zz is height above
                             // it; e.g. a vertex 3 ft along and 7 ft up gives xx = 3, zz = 7.
-                            double xx = vea.DotProduct(wallDir);
-                            double zz = vea.DotProduct(XYZ.BasisZ);
+                            double xx = fromFaceOrigin.DotProduct(wallDir);
+                            double zz = fromFaceOrigin.DotProduct(XYZ.BasisZ);
                             if (xx < minX) minX = xx;
                             if (xx > maxX) maxX = xx;
                             if (zz < minZ) minZ = zz;
