@@ -61,7 +61,6 @@ namespace AllaRia
             var compoundStructure = newWt.GetCompoundStructure();
             if (compoundStructure != null)
             {
-                var layers = compoundStructure.GetLayers();
                 var newLayer = new CompoundStructureLayer(
                     espesorPies, 
                     MaterialFunctionAssignment.Finish1, 
