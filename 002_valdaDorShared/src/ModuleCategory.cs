@@ -2,7 +2,7 @@ using System;
 
 namespace valdaDor.Shared
 {
-    // 0. Enum para identificar programáticamente la pestaña de la cinta
+    // Enum para identificar programáticamente la pestaña de la cinta
     public enum ModuleCategory
     {
         /// <summary>

@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace valdaDor.Shared
 {
-    // 1. Interfaz para la información de cada comando
+    // Interfaz para la información de cada comando
     public interface IRevitCommandInfo
     {
         string CommandName { get; }      // El nombre del método (ej: "Render_SelectedItems")
@@ -18,7 +18,7 @@ namespace valdaDor.Shared
         string FullClassName { get; }    // Ruta de la clase en el DLL (ej: "dxlRender.Seccion.Segmentar")
     }
 
-    // 2. Interfaz para el Módulo principal
+    // Interfaz para el Módulo principal
     public interface IRevitModule
     {
         string Name { get; }             // Por ejemplo: "Arquitectura"

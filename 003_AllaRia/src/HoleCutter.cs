@@ -6,7 +6,7 @@ namespace AllaRia
 {
     public static class HoleCutter
     {
-        // 1. Hacer Huecos Forzados
+        // Hacer Huecos Forzados
         public static void ForceCutHoles(Document doc, Wall hostWall, Wall finishWall, XYZ faceOrigin, XYZ wallDir, Transform linkTransform)
         {
             if (hostWall == null || finishWall == null || wallDir == null)
